@@ -1,0 +1,7 @@
+namespace Cysazo.Forms;
+
+/// <summary>
+/// Create, Verify and Change select how a master password dialog behaves.
+/// </summary>
+public enum MasterPasswordMode { Create, Verify, Change }
+public enum VaultChoiceMode { CreateNew, UseExisting }
