@@ -531,11 +531,11 @@ public class Forc3ApplicationContext : ApplicationContext
         if (_mainForm == null || _mainForm.IsDisposed)
         {
             _mainForm = new MainManagerForm(_vault!, _license!,
-                onVaultPathChanged: ReloadVaultFromDisk,
+                onVaultRestored: ReloadVaultFromDisk,
                 api: _api,
                 onAutoLockChanged: ReconfigureAutoLock,
-                onOpenSecureFolder: OpenSecureFolder,
-                onManualLock: LockNow);
+                openSecureFolder: OpenSecureFolder,
+                lockNow: LockNow);
         }
         _mainForm!.RefreshData();
         _mainForm.Show();

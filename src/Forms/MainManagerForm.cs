@@ -92,7 +92,7 @@ public class MainManagerForm : Form
     {
         // Theme.D scales by this factor, so it must be set before any size below is computed.
         // AutoScaleMode is None, so no other scaling applies.
-        Theme.Scale = DeviceDpi / 96f;
+        using (var g = CreateGraphics()) Theme.Scale = g.DpiX / 96f;
 
         SuspendLayout();
         BackColor = Theme.Bg;

@@ -4,4 +4,3 @@ namespace Cysazo.Forms;
 /// Create, Verify and Change select how a master password dialog behaves.
 /// </summary>
 public enum MasterPasswordMode { Create, Verify, Change }
-public enum VaultChoiceMode { CreateNew, UseExisting }
