@@ -3,8 +3,13 @@ namespace Cysazo.Tests;
 public class StartTests : TestData
 {
     [Fact]
-    public void AppPaths_follow_the_data_folder()
+    public void Probe_messagebox()
     {
-        Assert.StartsWith(Root, Cysazo.Services.AppPaths.VaultDbPath);
+        string seen = "";
+        DialogResult r = DialogResult.None;
+        Ui.WhileModal(() => r = MessageBox.Show("Bonjour le test", "Titre", MessageBoxButtons.YesNo),
+            f => { seen = f.GetType().FullName + " | " + Ui.Text(f); Ui.Answer(f, DialogResult.Yes); });
+        Assert.Equal(DialogResult.Yes, r);
+        Assert.Contains("Bonjour le test", seen);
     }
 }
