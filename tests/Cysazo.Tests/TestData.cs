@@ -1,4 +1,3 @@
-using System.Reflection;
 using Cysazo.Services;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -25,6 +24,18 @@ public abstract class TestData : IDisposable
         var vault = new VaultService(new CryptoService());
         vault.SetMasterPassword(masterPassword);
         return vault;
+    }
+
+    /// <summary>
+    /// Referme un Forc3ApplicationContext de test : son démarrage différé (200 ms) a le temps de passer
+    /// avant la fin du test, puis l'icône, le gestionnaire et la minuterie sont libérés.
+    /// </summary>
+    protected static void Close(Forc3ApplicationContext context)
+    {
+        Ui.Pump(300);
+        Ui.Field<Forms.MainManagerForm?>(context, "_mainForm")?.Dispose();
+        Ui.Field<NotifyIcon>(context, "_trayIcon").Dispose();
+        Ui.Field<System.Windows.Forms.Timer>(context, "_autoLockTimer").Dispose();
     }
 
     public void Dispose()

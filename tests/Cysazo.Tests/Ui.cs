@@ -20,6 +20,13 @@ internal static class Ui
         }
     }
 
+    /// <summary>Traite les messages pendant ce délai.</summary>
+    public static void Pump(int milliseconds)
+    {
+        var end = DateTime.Now.AddMilliseconds(milliseconds);
+        PumpUntil(() => DateTime.Now >= end);
+    }
+
     /// <summary>Champ privé d'un objet (cherché aussi dans ses classes de base).</summary>
     public static T Field<T>(object owner, string name)
     {
