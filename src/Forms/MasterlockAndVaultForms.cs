@@ -40,7 +40,7 @@ public class MasterPasswordForm : Form
         MinimizeBox = false;
         TopMost = true;
         Font = new Font("Segoe UI", 9F);
-        ClientSize = new Size(400, confirm ? 250 : 195);
+        ClientSize = new Size(440, confirm ? 255 : 200);
 
         var lblInfo = new Label
         {
@@ -51,22 +51,22 @@ public class MasterPasswordForm : Form
                 _ => "Saisissez le mot de passe principal de votre coffre Cysazo."
             },
             Location = new Point(20, 15),
-            Size = new Size(360, 45)
+            Size = new Size(400, 50)
         };
         var lblPassword = new Label
         {
             Text = mode == MasterPasswordMode.Change ? "Nouveau mot de passe principal :" : "Mot de passe principal :",
-            Location = new Point(20, 65),
+            Location = new Point(20, 70),
             AutoSize = true
         };
-        _txtPassword = new TextBox { Location = new Point(20, 85), Size = new Size(360, 23), UseSystemPasswordChar = true };
-        var lblConfirm = new Label { Text = "Confirmation :", Location = new Point(20, 120), AutoSize = true, Visible = confirm };
-        _txtConfirm = new TextBox { Location = new Point(20, 140), Size = new Size(360, 23), UseSystemPasswordChar = true, Visible = confirm };
+        _txtPassword = new TextBox { Location = new Point(20, 90), Size = new Size(400, 23), UseSystemPasswordChar = true };
+        var lblConfirm = new Label { Text = "Confirmation :", Location = new Point(20, 125), AutoSize = true, Visible = confirm };
+        _txtConfirm = new TextBox { Location = new Point(20, 145), Size = new Size(400, 23), UseSystemPasswordChar = true, Visible = confirm };
 
-        int y = confirm ? 175 : 120;
-        _lblStatus = new Label { Location = new Point(20, y), Size = new Size(360, 30), ForeColor = Color.Firebrick };
-        var btnOk = new Button { Text = mode == MasterPasswordMode.Verify ? "Déverrouiller" : "Valider", Location = new Point(20, y + 35), Size = new Size(175, 28) };
-        var btnCancel = new Button { Text = "Annuler", Location = new Point(205, y + 35), Size = new Size(175, 28), DialogResult = DialogResult.Cancel };
+        int y = confirm ? 180 : 125;
+        _lblStatus = new Label { Location = new Point(20, y), Size = new Size(400, 30), ForeColor = Color.Firebrick };
+        var btnOk = new Button { Text = mode == MasterPasswordMode.Verify ? "Déverrouiller" : "Valider", Location = new Point(20, y + 35), Size = new Size(195, 28) };
+        var btnCancel = new Button { Text = "Annuler", Location = new Point(225, y + 35), Size = new Size(195, 28), DialogResult = DialogResult.Cancel };
 
         Controls.AddRange(new Control[] { lblInfo, lblPassword, _txtPassword, lblConfirm, _txtConfirm, _lblStatus, btnOk, btnCancel });
         // btnOk n'a pas de DialogResult : le dialogue reste ouvert tant que la saisie est refusée.
