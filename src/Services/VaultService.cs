@@ -313,7 +313,7 @@ public class VaultService
                 userDec = _crypto.Decrypt(reader.GetString(3));
                 pwdDec = _crypto.Decrypt(reader.GetString(4));
             }
-            catch (Exception ex) when (ex is CryptographicException or FormatException)
+            catch (Exception ex) when (ex is CryptographicException or FormatException or ArgumentException)
             {
                 // An undecryptable entry is kept in the list with a placeholder rather than
                 // aborting the whole read, so one damaged row does not hide the others.
