@@ -483,8 +483,8 @@ public class MainManagerForm : Form
                 // If the active search hides the saved entry, the search is cleared so the entry
                 // can be selected and seen.
                 if (!_list.Items.Any(e => e.Id == savedId) && _search.Input.TextLength > 0) _search.Input.Clear();
-                _list.SetSelected(savedId, notify: true);
                 _detail.ShowEntry(saved);
+                _list.SetSelected(savedId, notify: true);
             }
             RefreshLicenseState();
         }

@@ -56,11 +56,14 @@ internal static class Ui
         action();
     }
 
-    /// <summary>Clique le bouton d'une MessageBox (ou d'un dialogue) qui rend ce résultat.</summary>
+    /// <summary>
+    /// Clique le bouton d'une MessageBox (ou d'un dialogue) qui rend ce résultat. Annuler ferme la
+    /// fenêtre : sous Mono, le bouton « Non » d'une MessageBox Oui/Non/Annuler porte aussi Cancel.
+    /// </summary>
     public static void Answer(Form dialog, DialogResult result)
     {
         var button = All(dialog).OfType<Button>().FirstOrDefault(b => b.DialogResult == result);
-        if (button != null) button.PerformClick();
+        if (button != null && result != DialogResult.Cancel) button.PerformClick();
         else { dialog.DialogResult = result; dialog.Close(); }
     }
 
