@@ -130,7 +130,7 @@ public partial class ConfigForm : Form
             // so a wrong pick can still be undone by hand; when no file exists yet the restore
             // proceeds with no backup.
             if (File.Exists(current)) File.Copy(current, current + $".avant-restauration-{DateTime.Now:yyyyMMddHHmmss}.bak", true);
-            // Les connexions du pool gardent l'ancienne base ouverte : relâchées avant de la remplacer.
+            // Pooled connections keep the old database open, so they are released before replacing it.
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             File.Copy(dialog.FileName, current, true);
 

@@ -69,7 +69,7 @@ public class MasterPasswordForm : Form
         var btnCancel = new Button { Text = "Annuler", Location = new Point(225, y + 35), Size = new Size(195, 28), DialogResult = DialogResult.Cancel };
 
         Controls.AddRange(new Control[] { lblInfo, lblPassword, _txtPassword, lblConfirm, _txtConfirm, _lblStatus, btnOk, btnCancel });
-        // btnOk n'a pas de DialogResult : le dialogue reste ouvert tant que la saisie est refusée.
+        // btnOk has no DialogResult, so the dialog stays open while the input is rejected.
         AcceptButton = btnOk;
         CancelButton = btnCancel;
         btnOk.Click += (_, _) => Submit();
@@ -121,7 +121,7 @@ public class MasterPasswordForm : Form
         }
         catch (Exception ex) when (_mode == MasterPasswordMode.Verify)
         {
-            // Le coffre lui-même est en cause, pas le mot de passe : l'appelant propose la réparation.
+            // The vault itself is at fault, not the password, so the caller offers the repair.
             VaultError = ex;
             DialogResult = DialogResult.Abort;
             Close();

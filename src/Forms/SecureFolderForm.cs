@@ -66,7 +66,7 @@ public class SecureFolderForm : Form
         _list.Items.Clear();
         foreach (var file in _service.ListFiles())
         {
-            // Une icône par extension, prise du shell ; "." pour un fichier sans extension.
+            // One icon per extension, taken from the shell; "." for a file with no extension.
             string ext = Path.GetExtension(file.OriginalName).ToLowerInvariant();
             if (ext.Length == 0) ext = ".";
             if (!_icons.Images.ContainsKey(ext)) _icons.Images.Add(ext, ShellIcon.GetIconForExtension(ext));
@@ -101,7 +101,7 @@ public class SecureFolderForm : Form
         if (Selected is not { } file) return;
         try
         {
-            // La copie en clair reste dans le dossier temporaire jusqu'à la fermeture de Cysazo.
+            // The plain-text copy stays in the temp folder until Cysazo closes.
             string path = _service.DecryptToTemp(file);
             Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             _lblStatus.Text = "";

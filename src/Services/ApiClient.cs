@@ -43,7 +43,7 @@ public class ApiClient
 
     public ApiClient()
     {
-        // CYSAZO_API_URL remplace l'adresse de l'éditeur (serveur de test sur ce poste).
+        // CYSAZO_API_URL replaces the vendor's address (a test server on this machine).
         var url = Environment.GetEnvironmentVariable("CYSAZO_API_URL");
         _baseUrl = string.IsNullOrWhiteSpace(url) ? DefaultBaseUrl : url!.TrimEnd('/') + "/";
     }
@@ -63,7 +63,7 @@ public class ApiClient
     private async Task<AuthResult> AuthenticateAsync(string action, string email, string password)
     {
         var result = await SendAsync<AuthResult>(HttpMethod.Post, action, new { email, password });
-        // Le compte créé ou connecté devient la session du client pour les appels de licence.
+        // The created or signed-in account becomes the client's session for licence calls.
         if (result.Ok) _token = result.Token;
         return result;
     }
@@ -74,7 +74,7 @@ public class ApiClient
         if (_token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _token);
         if (body != null) request.Content = new StringContent(JsonSerializer.Serialize(body, Json), Encoding.UTF8, "application/json");
         using var response = await Http.SendAsync(request);
-        // Un refus (4xx) porte lui aussi un corps { "ok": false, "error": "…" }, lu comme une réponse.
+        // A refusal (4xx) also carries a { "ok": false, "error": "…" } body, read as a response.
         var text = await response.Content.ReadAsStringAsync();
         return JsonSerializer.Deserialize<T>(text, Json) ?? throw new InvalidDataException("Réponse vide du serveur.");
     }

@@ -18,11 +18,11 @@ public static class AppIcon
         int maskBytes = Size * Size / 8;
         var stream = new MemoryStream();
         var w = new BinaryWriter(stream);
-        // En-tête ICONDIR puis l'unique ICONDIRENTRY (image à l'octet 22).
+        // ICONDIR header, then the single ICONDIRENTRY (image at byte 22).
         w.Write((short)0); w.Write((short)1); w.Write((short)1);
         w.Write((byte)Size); w.Write((byte)Size); w.Write((short)0); w.Write((short)1); w.Write((short)32);
         w.Write(40 + Size * Size * 4 + maskBytes); w.Write(22);
-        // BITMAPINFOHEADER : hauteur doublée (couleurs + masque), lignes de bas en haut.
+        // BITMAPINFOHEADER: doubled height (colours + mask), rows from bottom to top.
         w.Write(40); w.Write(Size); w.Write(Size * 2); w.Write((short)1); w.Write((short)32);
         w.Write(0); w.Write(Size * Size * 4); w.Write(0); w.Write(0); w.Write(0); w.Write(0);
         for (int y = Size - 1; y >= 0; y--)

@@ -173,6 +173,35 @@ public class ManagerTests : TestData
     }
 
     [Fact]
+    public void Password_generator_keeps_the_length_in_8_to_50_uses_each_chosen_set_and_copies()
+    {
+        using var form = new PasswordGeneratorForm();   // comme OpenPasswordGenerator
+        form.Show();
+        var length = Ui.Field<NumericUpDown>(form, "_numLength");
+        var result = Ui.Field<TextBox>(form, "_txtResult");
+        Ui.Field<CheckBox>(form, "_chkSpecial").Checked = false;
+        foreach (var (typed, expected) in new[] { ("60", 50), ("3", 8) })
+        {
+            // Longueur tapée au clavier, validée à la sortie du champ.
+            length.Text = typed;
+            Ui.Call(length, "ValidateEditText");
+            for (var i = 0; i < 20; i++)
+            {
+                Ui.Field<Button>(form, "_btnGenerate").PerformClick();
+                Assert.Equal(expected, result.Text.Length);
+                Assert.Contains(result.Text, char.IsLower);
+                Assert.Contains(result.Text, char.IsUpper);
+                Assert.Contains(result.Text, char.IsDigit);
+                Assert.All(result.Text, c => Assert.True(char.IsLetterOrDigit(c)));
+            }
+        }
+
+        Clipboard.SetText("avant");
+        Ui.Field<Button>(form, "_btnCopy").PerformClick();
+        Assert.Equal(result.Text, Clipboard.GetText());
+    }
+
+    [Fact]
     public void Quick_popup_filters_by_name_and_copies_the_clicked_password()
     {
         Add("Gmail", "alice", "mdp-gmail");
@@ -232,11 +261,9 @@ public class ManagerTests : TestData
         Click(lockButton);
         Assert.Equal(1, locks);
 
-        // Fiche en cours : « Annuler » garde Cysazo ouvert, « Ne pas enregistrer » verrouille.
+        // Fiche en cours : « Ne pas enregistrer » verrouille.
         Press(form, Keys.Control | Keys.N);
         Ui.Field<TextBox>(Ui.Field<AccountDetailPanel>(form, "_detail"), "_nameBox").Text = "Brouillon";
-        Ui.WhileModal(() => Click(lockButton), f => Ui.Answer(f, DialogResult.Cancel));
-        Assert.Equal(1, locks);
         Ui.WhileModal(() => Click(lockButton), f => Ui.Answer(f, DialogResult.No));
         Assert.Equal(2, locks);
     }

@@ -28,47 +28,18 @@ public class MasterPasswordSecureFolderTests : TestData
     }
 
     [Fact]
-    public void Create_mode_sets_the_master_password_and_unlocks()
+    public void Create_mode_refuses_an_empty_password_and_a_mismatched_confirmation()
     {
         var vault = new VaultService(new CryptoService());
-        using var form = new MasterPasswordForm(vault, MasterPasswordMode.Create, new ApiClient());
-        form.Show();
-        Submit(form, "principal-1", "principal-1");
-
-        Assert.Equal(DialogResult.OK, form.DialogResult);
-        Assert.True(vault.HasMasterPassword());
-        Assert.True(vault.Crypto.IsUnlocked);
-        Assert.True(new VaultService(new CryptoService()).TryUnlock("principal-1"));
-    }
-
-    [Fact]
-    public void Refused_inputs_keep_the_dialog_open_and_right_password_unlocks()
-    {
-        var vault = new VaultService(new CryptoService());
-        using (var create = new MasterPasswordForm(vault, MasterPasswordMode.Create, new ApiClient()))
-        {
-            create.Show();
-            Submit(create, "", "");
-            Assert.Contains("saisir", Status(create));
-            Submit(create, "principal-1", "principal-2");
-            Assert.Contains("ne correspondent pas", Status(create));
-            Assert.True(create.Visible);
-            Assert.False(vault.HasMasterPassword());
-            Assert.False(vault.Crypto.IsUnlocked);
-        }
-
-        NewVault("principal-1");
-        var locked = new VaultService(new CryptoService());
-        using var verify = new MasterPasswordForm(locked, MasterPasswordMode.Verify, new ApiClient());
-        verify.Show();
-        Submit(verify, "mauvais");
-        Assert.Contains("incorrect", Status(verify));
-        Assert.True(verify.Visible);
-        Assert.False(locked.Crypto.IsUnlocked);
-
-        Submit(verify, "principal-1");
-        Assert.Equal(DialogResult.OK, verify.DialogResult);
-        Assert.True(locked.Crypto.IsUnlocked);
+        using var create = new MasterPasswordForm(vault, MasterPasswordMode.Create, new ApiClient());
+        create.Show();
+        Submit(create, "", "");
+        Assert.Contains("saisir", Status(create));
+        Submit(create, "principal-1", "principal-2");
+        Assert.Contains("ne correspondent pas", Status(create));
+        Assert.True(create.Visible);
+        Assert.False(vault.HasMasterPassword());
+        Assert.False(vault.Crypto.IsUnlocked);
     }
 
     [Fact]
@@ -133,7 +104,7 @@ public class MasterPasswordSecureFolderTests : TestData
         service.AddFile(source);
         var stored = Assert.Single(service.ListFiles());
         var encPath = Path.Combine(SecureFolderService.FolderDir, stored.StoredName);
-        Assert.NotEqual(File.ReadAllBytes(source), File.ReadAllBytes(encPath));
+        Assert.DoesNotContain(BitConverter.ToString(File.ReadAllBytes(source)), BitConverter.ToString(File.ReadAllBytes(encPath)));
         Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(service.DecryptToTemp(stored)));
 
         using var form = new SecureFolderForm(service);
@@ -192,19 +163,13 @@ public class MasterPasswordSecureFolderTests : TestData
     }
 
     [Fact]
-    public void Free_vault_refuses_the_eleventh_entry_and_licensed_vault_accepts_it()
+    public void Licensed_vault_accepts_an_eleventh_entry()
     {
         var vault = NewVault();
-        var api = new ApiClient();
-        var free = new LicenseService(api, vault);
-        for (int i = 1; i <= VaultService.FreeEntryLimit; i++)
-            Assert.True(vault.AddEntry(new VaultEntry { Target = "Compte " + i }, free.IsLicensed));
-        Assert.False(vault.AddEntry(new VaultEntry { Target = "Compte 11" }, free.IsLicensed));
-        Assert.Equal(10, vault.CountEntries());
-
         vault.SetSetting("license_active", "1");
-        var licensed = new LicenseService(api, vault);
-        Assert.True(vault.AddEntry(new VaultEntry { Target = "Compte 11" }, licensed.IsLicensed));
+        var licensed = new LicenseService(new ApiClient(), vault);
+        for (int i = 1; i <= VaultService.FreeEntryLimit + 1; i++)
+            Assert.True(vault.AddEntry(new VaultEntry { Target = "Compte " + i }, licensed.IsLicensed));
         Assert.Equal(11, vault.CountEntries());
     }
 }

@@ -106,6 +106,33 @@ public class StartTests : TestData
     }
 
     [Fact]
+    public void Quit_on_a_free_vault_shows_the_closing_ad_then_purges_the_clear_folder()
+    {
+        NewVault();
+        var context = new Forc3ApplicationContext();
+        try
+        {
+            // Démarrage différé : coffre ouvert et licence rafraîchie (version gratuite).
+            Ui.PumpUntil(() => Ui.Field<VaultService?>(context, "_vault")?.GetSetting("license_active") == "0");
+            var clearCopy = Path.Combine(Path.GetTempPath(), "Cysazo", "SecureOpen", "ouvert");
+            Directory.CreateDirectory(clearCopy);
+            File.WriteAllText(Path.Combine(clearCopy, "releve.txt"), "en clair");
+            var quit = Ui.Field<NotifyIcon>(context, "_trayIcon").ContextMenuStrip.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Quitter");
+
+            var shown = new List<string>();
+            Ui.WhileModal(quit.PerformClick, dialog =>
+            {
+                shown.Add(dialog.GetType().Name);
+                Ui.Field<Button>(dialog, "_btnQuit").PerformClick();
+            });
+
+            Assert.Equal("AdCloseForm", Assert.Single(shown));
+            Assert.False(Directory.Exists(clearCopy));
+        }
+        finally { Close(context); }
+    }
+
+    [Fact]
     public void The_quick_popup_asks_the_master_password_once_and_refuses_a_wrong_one()
     {
         NewVault("principal-1").AddEntry(new Models.VaultEntry { Target = "Banque", Username = "moi", Password = "s3cret" }, false);

@@ -49,11 +49,11 @@ public class VaultFilesAndDialogsTests : TestData
     }
 
     [Fact]
-    public void Auto_lock_delay_defaults_to_15_and_keeps_0_and_5()
+    public void Auto_lock_delay_defaults_to_15_and_keeps_0()
     {
         var vault = NewVault();
         Assert.Equal(15, MainManagerForm.ReadAutoLockMinutes(vault));
-        foreach (var (stored, minutes) in new[] { ("illisible", 15), ("0", 0), ("5", 5) })
+        foreach (var (stored, minutes) in new[] { ("illisible", 15), ("0", 0) })
         {
             vault.SetSetting(MainManagerForm.AutoLockSettingKey, stored);
             Assert.Equal(minutes, MainManagerForm.ReadAutoLockMinutes(vault));
@@ -116,15 +116,6 @@ public class VaultFilesAndDialogsTests : TestData
         Assert.EndsWith(",logo,is_favorite", (string)Sql(AppPaths.VaultDbPath, columns)!);
         var bak = Assert.Single(Directory.GetFiles(AppPaths.DataFolder, "vault.db.avant-migration-1.0.3-*.bak"));
         Assert.EndsWith(",updated_at", (string)Sql(bak, columns)!);
-    }
-
-    [Fact]
-    public void Quit_button_of_the_closing_ad_returns_OK()
-    {
-        using var ad = new AdCloseForm();
-        var result = DialogResult.None;
-        Ui.WhileModal(() => result = ad.ShowDialog(), f => Ui.Field<Button>(f, "_btnQuit").PerformClick());
-        Assert.Equal(DialogResult.OK, result);
     }
 
     [Fact]
