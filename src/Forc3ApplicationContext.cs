@@ -69,13 +69,13 @@ public class Forc3ApplicationContext : ApplicationContext
         // The delay lets the message loop start and show the tray icon before any modal dialog of
         // the first launch.
         var startupTimer = new Timer { Interval = 200 };
-        startupTimer.Tick += (_, _) =>
+        startupTimer.Tick += async (_, _) =>
         {
             startupTimer.Stop();
             // The timer is one-shot: stopped and disposed on the first tick so the startup flow
-            // runs once.
+            // runs once. Awaiting it hands an exception to Application.ThreadException.
             startupTimer.Dispose();
-            _ = RunStartupFlowAsync();
+            await RunStartupFlowAsync();
         };
         startupTimer.Start();
     }

@@ -103,7 +103,7 @@ public class EntryEditForm : Form
         _lblPasswordCaption.Text = "Mot de passe :";
 
         _lblHint.Font = new Font("Segoe UI", 9F, FontStyle.Bold);
-        _lblHint.Location = new Point(20, 163);
+        _lblHint.Location = new Point(20, 230);
         _lblHint.Name = "_lblHint";
         _lblHint.Size = new Size(330, 23);
         _lblHint.TabIndex = 4;
@@ -143,7 +143,7 @@ public class EntryEditForm : Form
         _lblStatus.Size = new Size(370, 23);
         _lblStatus.TabIndex = 10;
 
-        _btnOk.Location = new Point(130, 160);
+        _btnOk.Location = new Point(130, 195);
         _btnOk.Name = "_btnOk";
         _btnOk.Size = new Size(100, 23);
         _btnOk.TabIndex = 11;
@@ -151,7 +151,7 @@ public class EntryEditForm : Form
         _btnOk.UseVisualStyleBackColor = true;
 
         _btnCancel.DialogResult = DialogResult.Cancel;
-        _btnCancel.Location = new Point(240, 160);
+        _btnCancel.Location = new Point(240, 195);
         _btnCancel.Name = "_btnCancel";
         _btnCancel.Size = new Size(100, 23);
         _btnCancel.TabIndex = 12;
@@ -160,7 +160,7 @@ public class EntryEditForm : Form
 
         AcceptButton = _btnOk;
         CancelButton = _btnCancel;
-        ClientSize = new Size(404, 201);
+        ClientSize = new Size(404, 266);
         Controls.Add(_lblTargetCaption);
         Controls.Add(_lblLinkCaption);
         Controls.Add(_lblUsernameCaption);

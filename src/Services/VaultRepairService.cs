@@ -672,10 +672,17 @@ namespace Cysazo.Services
                     {
                         if (++consecutiveSkips > MaxConsecutiveSkips || to == long.MinValue)
                             break;
-                        // The backward scan starts from long.MaxValue when no row has been read
-                        // yet. Each failure steps one rowid lower. The check against long.MinValue
-                        // keeps the subtraction from overflowing.
-                        to = (to ?? long.MaxValue) - 1;
+                        // When no row has been read yet, the first retry starts below the
+                        // table's highest rowid, past the unreadable last row. Each failure steps
+                        // one rowid lower. The check against long.MinValue keeps the subtraction
+                        // from overflowing.
+                        if (to is null)
+                        {
+                            using var max = conn.CreateCommand();
+                            max.CommandText = $"SELECT MAX(rowid) FROM {Q(table)}";
+                            to = max.ExecuteScalar() is long top ? top + 1 : long.MaxValue;
+                        }
+                        to--;
                     }
                 }
             }

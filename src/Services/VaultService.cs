@@ -19,6 +19,9 @@ public class VaultService
     /// <summary>Version courante du schéma.</summary>
     public const int CurrentSchemaVersion = 2;
 
+    /// <summary>Texte mis à la place d'un identifiant ou d'un mot de passe indéchiffrable.</summary>
+    private const string DecryptionErrorText = "*** ERREUR DE DÉCHIFFREMENT ***";
+
     public CryptoService Crypto => _crypto;
 
     /// <param name="dbPath">Chemin du fichier .sqlite du coffre. Par défaut : AppPaths.VaultDbPath.</param>
@@ -175,9 +178,9 @@ public class VaultService
     /// mot de passe, la clé dérivée change). Solution :
     /// 1) on sauvegarde le dossier sécurisé AVANT le changement (clé actuelle) ;
     /// 2) on lit en clair toutes les entrées avec la clé actuelle ;
-    /// 3) on crée la nouvelle configuration (nouveau sel + nouveau hash) en base ;
-    /// 4) on déverrouille avec le nouveau mot de passe ;
-    /// 5) on ré-écrit chaque entrée avec la nouvelle clé.
+    /// 3) on crée la nouvelle configuration (nouveau sel + nouveau hash) en base et on ré-écrit
+    ///    chaque entrée avec la nouvelle clé, dans une seule transaction ;
+    /// 4) on déverrouille avec le nouveau mot de passe.
     /// </summary>
     public void ChangeMasterPassword(string newPassword, SecureFolderService? secureFolder = null)
     {
@@ -190,10 +193,9 @@ public class VaultService
         // L'utilisateur peut restaurer ce fichier en cas de problème.
         try
         {
-            // This copies the default path, not the dbPath given to the constructor, so a service
-            // opened on another file backs up a different database. overwrite: false makes a
-            // same-second collision throw, which the catch swallows.
-            var dbPath = AppPaths.VaultDbPath;
+            // The file copied is the one this service opened. overwrite: false makes a same-second
+            // collision throw, which the catch swallows.
+            var dbPath = new SqliteConnectionStringBuilder(_connectionString).DataSource;
             var backupPath = dbPath + $".avant-changement-mdp-{DateTime.Now:yyyyMMddHHmmss}.bak";
             File.Copy(dbPath, backupPath, overwrite: false);
         }
@@ -208,27 +210,39 @@ public class VaultService
         // switched to the new key.
         var oldKey = _crypto.ExportKey();
 
-        // 2) nouvelle configuration (hash + KDF salt), sans verrouiller la session
+        // 2) nouvelle configuration (hash + KDF salt) et ré-écriture, sans verrouiller la session
         var (hash, salt) = CryptoService.HashMasterPassword(newPassword);
         var newKdfSalt = _crypto.GenerateSalt();
+        // The new key is derived apart from the session, which keeps the current key until the
+        // commit: a failed rewrite rolls back the new configuration with it.
+        var next = new CryptoService();
+        next.Unlock(newPassword, newKdfSalt);
+        var newKey = next.ExportKey();
+        next.Lock();
         using (var conn = OpenConnection())
         using (var tx = conn.BeginTransaction())
         {
             SetMeta(conn, "master_hash", Convert.ToBase64String(hash));
             SetMeta(conn, "master_hash_salt", Convert.ToBase64String(salt));
             SetMeta(conn, "kdf_salt", Convert.ToBase64String(newKdfSalt));
+            // Each entry is re-encrypted with the new key and its updated_at reset to the current
+            // time. One the current key cannot read keeps its stored ciphertext instead of the
+            // placeholder text.
+            foreach (var entry in entries.Where(e => e.Password != DecryptionErrorText))
+            {
+                using var cmd = conn.CreateCommand();
+                cmd.CommandText = "UPDATE vault_entries SET username_enc = $u, password_enc = $p, updated_at = $c WHERE id = $id";
+                cmd.Parameters.AddWithValue("$u", _crypto.EncryptWithKey(entry.Username, newKey));
+                cmd.Parameters.AddWithValue("$p", _crypto.EncryptWithKey(entry.Password, newKey));
+                cmd.Parameters.AddWithValue("$c", DateTime.UtcNow.ToString("O"));
+                cmd.Parameters.AddWithValue("$id", entry.Id);
+                cmd.ExecuteNonQuery();
+            }
             tx.Commit();
         }
 
-        // 3) déverrouillage avec le nouveau mot de passe et ré-écriture
+        // 3) déverrouillage avec le nouveau mot de passe
         _crypto.Unlock(newPassword, newKdfSalt);
-        // Each UpdateEntry re-encrypts with the newly unlocked key and also resets updated_at to
-        // the current time.
-        var newKey = _crypto.ExportKey();
-        foreach (var entry in entries)
-        {
-            UpdateEntry(entry);
-        }
 
         // 4) re-chiffrement des fichiers du dossier sécurisé sous la nouvelle clé
         secureFolder?.ReencryptAll(oldKey, newKey);
@@ -317,8 +331,8 @@ public class VaultService
             {
                 // An undecryptable entry is kept in the list with a placeholder rather than
                 // aborting the whole read, so one damaged row does not hide the others.
-                userDec = "*** ERREUR DE DÉCHIFFREMENT ***";
-                pwdDec = "*** ERREUR DE DÉCHIFFREMENT ***";
+                userDec = DecryptionErrorText;
+                pwdDec = DecryptionErrorText;
             }
 
             list.Add(new VaultEntry

@@ -160,6 +160,12 @@ public class VaultFilesAndDialogsTests : TestData
     {
         using var form = new EntryEditForm();
         form.Show();
+        // Les deux boutons prennent le clic de la souris : aucune étiquette ne les couvre.
+        foreach (var name in new[] { "_btnOk", "_btnCancel" })
+        {
+            var button = Ui.Field<Button>(form, name);
+            Assert.Same(button, form.GetChildAtPoint(new Point(button.Left + button.Width / 2, button.Top + button.Height / 2)));
+        }
         Ui.Field<TextBox>(form, "_txtTarget").Text = "   ";
         Ui.Field<Button>(form, "_btnOk").PerformClick();
         Assert.Equal("Le champ Cible est obligatoire.", Ui.Field<Label>(form, "_lblStatus").Text);
