@@ -102,26 +102,19 @@ public class MasterPasswordSecureFolderTests : TestData
         var vault = NewVault("ancien-1");
         vault.AddEntry(new VaultEntry { Target = "Banque", Username = "alice", Password = "s3cret!" }, isLicensed: false);
         vault.AddEntry(new VaultEntry { Target = "Mail", Username = "bob", Password = "m41l" }, isLicensed: false);
-        object? Sql(string sql)
-        {
-            using var conn = new SqliteConnection($"Data Source={AppPaths.VaultDbPath};Pooling=False");
-            using var cmd = conn.CreateCommand();
-            conn.Open();
-            cmd.CommandText = sql;
-            return cmd.ExecuteScalar();
-        }
+        string db = AppPaths.VaultDbPath;
 
         // Une écriture refusée en cours de ré-écriture : rien n'est changé, l'ancien mot de passe reste.
-        Sql("CREATE TRIGGER panne BEFORE UPDATE ON vault_entries WHEN old.target = 'Mail' BEGIN SELECT RAISE(ABORT, 'disque plein'); END");
+        Sql(db, "CREATE TRIGGER panne BEFORE UPDATE ON vault_entries WHEN old.target = 'Mail' BEGIN SELECT RAISE(ABORT, 'disque plein'); END");
         Assert.Throws<SqliteException>(() => vault.ChangeMasterPassword("nouveau-2"));
         Assert.Equal(["s3cret!", "m41l"], vault.GetAllEntries().Select(e => e.Password));
         Assert.True(new VaultService(new CryptoService()).TryUnlock("ancien-1"));
 
         // Une entrée indéchiffrable garde son chiffré d'origine.
-        Sql("DROP TRIGGER panne");
-        Sql("UPDATE vault_entries SET password_enc = 'AAAA' WHERE target = 'Mail'");
+        Sql(db, "DROP TRIGGER panne");
+        Sql(db, "UPDATE vault_entries SET password_enc = 'AAAA' WHERE target = 'Mail'");
         vault.ChangeMasterPassword("nouveau-2");
-        Assert.Equal("AAAA", Sql("SELECT password_enc FROM vault_entries WHERE target = 'Mail'"));
+        Assert.Equal("AAAA", Sql(db, "SELECT password_enc FROM vault_entries WHERE target = 'Mail'"));
         var reopened = new VaultService(new CryptoService());
         Assert.True(reopened.TryUnlock("nouveau-2"));
         Assert.Equal("s3cret!", reopened.GetAllEntries()[0].Password);

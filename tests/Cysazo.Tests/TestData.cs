@@ -38,6 +38,17 @@ public abstract class TestData : IDisposable
         Ui.Field<System.Windows.Forms.Timer>(context, "_autoLockTimer").Dispose();
     }
 
+    /// <summary>Une requête sur la base, hors du pool, avec un paramètre $p facultatif.</summary>
+    protected static object? Sql(string db, string sql, string? p = null)
+    {
+        using var conn = new Microsoft.Data.Sqlite.SqliteConnection($"Data Source={db};Pooling=False");
+        using var cmd = conn.CreateCommand();
+        conn.Open();
+        cmd.CommandText = sql;
+        if (p != null) cmd.Parameters.AddWithValue("$p", p);
+        return cmd.ExecuteScalar();
+    }
+
     public void Dispose()
     {
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();

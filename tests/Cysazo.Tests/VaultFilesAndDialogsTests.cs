@@ -202,16 +202,6 @@ public class VaultFilesAndDialogsTests : TestData
 
     private static bool Unlocks(string? db, string password) => new VaultService(new CryptoService(), db).TryUnlock(password);
 
-    private static object? Sql(string db, string sql, string? p = null)
-    {
-        using var conn = new SqliteConnection($"Data Source={db};Pooling=False");
-        using var cmd = conn.CreateCommand();
-        conn.Open();
-        cmd.CommandText = sql;
-        if (p != null) cmd.Parameters.AddWithValue("$p", p);
-        return cmd.ExecuteScalar();
-    }
-
     /// <summary>Répond à un dialogue de fichier de Mono (un Form interne) : chemin tapé puis bouton Ouvrir/Enregistrer.</summary>
     private static bool FileDialog(Form form, string path)
     {
