@@ -122,15 +122,15 @@ public class MainManagerForm : Form
         _addButton = new ModernButton
         {
             Text = "Ajouter un compte",
-            Glyph = "\uE710",
+            Glyph = Glyphs.Add,
             Size = new Size(Theme.D(214), Theme.D(46)),
             FontSize = 11f
         };
         _addButton.Click += (_, _) => StartNewEntry();
 
-        _minButton = new IconButton("\uE921", "Réduire", 44) { GlyphSize = 10f };
-        _maxButton = new IconButton("\uE922", "Agrandir", 44) { GlyphSize = 10f };
-        _closeButton = new IconButton("\uE8BB", "Fermer (Cysazo reste dans la zone de notification)", 44)
+        _minButton = new IconButton(Glyphs.Minimize, "Réduire", 44) { GlyphSize = 10f };
+        _maxButton = new IconButton(Glyphs.Maximize, "Agrandir", 44) { GlyphSize = 10f };
+        _closeButton = new IconButton(Glyphs.Close, "Fermer (Cysazo reste dans la zone de notification)", 44)
         {
             GlyphSize = 10f,
             HoverBackColor = Theme.Accent,
@@ -164,11 +164,11 @@ public class MainManagerForm : Form
         };
 
         _menu = new SidebarMenu { Dock = DockStyle.Top, BackColor = Theme.Bg, SelectedKey = MenuAccounts };
-        _menu.Add(MenuAccounts, "\uE8D7", "Comptes");
-        _menu.Add(MenuGenerator, "\uE72C", "Générateur de mot de passe");
-        _menu.Add(MenuSecure, "\uE8B7", "Dossier sécurisé");
-        _menu.Add(MenuSettings, "\uE713", "Paramètres");
-        _menu.Add(MenuBackup, "\uE753", "Sauvegarde / Restauration");
+        _menu.Add(MenuAccounts, Glyphs.Key, "Comptes");
+        _menu.Add(MenuGenerator, Glyphs.Refresh, "Générateur de mot de passe");
+        _menu.Add(MenuSecure, Glyphs.Folder, "Dossier sécurisé");
+        _menu.Add(MenuSettings, Glyphs.Settings, "Paramètres");
+        _menu.Add(MenuBackup, Glyphs.Cloud, "Sauvegarde / Restauration");
         _menu.ItemClicked += OnMenuClicked;
 
         _quota = new QuotaCard { Dock = DockStyle.Fill };
@@ -856,7 +856,7 @@ public class MainManagerForm : Form
         // A maximized window has no resize edges, so the invisible border padding is dropped. It
         // comes back at ResizeBorder when the window returns to normal.
         Padding = new Padding(maximized ? 0 : ResizeBorder);
-        _maxButton.Glyph = maximized ? "\uE923" : "\uE922";
+        _maxButton.Glyph = maximized ? Glyphs.Restore : Glyphs.Maximize;
         Tips.Set(_maxButton, maximized ? "Restaurer" : "Agrandir");
     }
 

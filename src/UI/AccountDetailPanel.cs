@@ -103,33 +103,33 @@ internal sealed class AccountDetailPanel : RoundedPanel
         _nameBox.LostFocus += (_, _) => Invalidate(new Rectangle(0, _nameUnderlineY - 2, Width, 6));
         _nameBox.TextChanged += (_, _) => OnNameChanged();
 
-        _favButton = new IconButton("\uE734", "Favori : remonte ce compte en tête de liste", 40)
+        _favButton = new IconButton(Glyphs.Star, "Favori : remonte ce compte en tête de liste", 40)
         {
-            ActiveGlyph = "\uE735",
+            ActiveGlyph = Glyphs.StarFilled,
             GlyphSize = 14,
             Framed = true,
         };
         _favButton.Click += (_, _) => ToggleFavorite();
 
-        _userCard = new FieldCard("\uE77B", "Identifiant / E-mail");
+        _userCard = new FieldCard(Glyphs.Person, "Identifiant / E-mail");
         _userCard.Input.PlaceholderText = "ex : prenom.nom@gmail.com";
-        var copyUser = _userCard.AddButton<IconButton>(new IconButton("\uE8C8", "Copier l'identifiant", 38) { Framed = true });
+        var copyUser = _userCard.AddButton<IconButton>(new IconButton(Glyphs.Copy, "Copier l'identifiant", 38) { Framed = true });
         copyUser.Click += (_, _) => Copy(_userCard.Input.Text, "Identifiant copié");
 
-        _passCard = new FieldCard("\uE72E", "Mot de passe");
+        _passCard = new FieldCard(Glyphs.Lock, "Mot de passe");
         _passCard.Input.UseSystemPasswordChar = true;
         _passCard.Input.PlaceholderText = "Saisissez ou génèrez un mot de passe";
-        _eyeButton = _passCard.AddButton<IconButton>(new IconButton("\uE890", "Afficher / masquer le mot de passe", 38)
+        _eyeButton = _passCard.AddButton<IconButton>(new IconButton(Glyphs.Eye, "Afficher / masquer le mot de passe", 38)
         {
-            ActiveGlyph = "\uED1A",
+            ActiveGlyph = Glyphs.EyeOff,
             ActiveColor = Theme.Text,
         });
         _eyeButton.Click += (_, _) => SetPasswordVisible(!_eyeButton.Active);
-        var copyPass = _passCard.AddButton<IconButton>(new IconButton("\uE8C8", "Copier le mot de passe", 38) { Framed = true });
+        var copyPass = _passCard.AddButton<IconButton>(new IconButton(Glyphs.Copy, "Copier le mot de passe", 38) { Framed = true });
         // The delay in this message is a literal and is not read from ClipboardHelper; change both
         // together.
         copyPass.Click += (_, _) => Copy(_passCard.Input.Text, $"Mot de passe copié (effacé du presse-papier dans {25} s)");
-        var genPass = _passCard.AddButton<IconButton>(new IconButton("\uE72C", "Générer un mot de passe robuste", 38) { Framed = true });
+        var genPass = _passCard.AddButton<IconButton>(new IconButton(Glyphs.Refresh, "Générer un mot de passe robuste", 38) { Framed = true });
         genPass.Click += (_, _) => GeneratePassword();
         _passCard.Input.TextChanged += (_, _) =>
         {
@@ -137,9 +137,9 @@ internal sealed class AccountDetailPanel : RoundedPanel
             UpdateButtons();
         };
 
-        _linkCard = new FieldCard("\uE774", "Site web ou programme (facultatif)");
+        _linkCard = new FieldCard(Glyphs.Globe, "Site web ou programme (facultatif)");
         _linkCard.Input.PlaceholderText = "ex : https://accounts.google.com";
-        var openLink = _linkCard.AddButton<IconButton>(new IconButton("\uE8A7", "Ouvrir le lien", 38) { Framed = true });
+        var openLink = _linkCard.AddButton<IconButton>(new IconButton(Glyphs.OpenLink, "Ouvrir le lien", 38) { Framed = true });
         openLink.Click += (_, _) =>
         {
             if (!LinkHelper.Open(_linkCard.Input.Text))
@@ -156,7 +156,7 @@ internal sealed class AccountDetailPanel : RoundedPanel
         _emptyAdd = new ModernButton
         {
             Text = "Ajouter un compte",
-            Glyph = "\uE710",
+            Glyph = Glyphs.Add,
             Variant = ButtonVariant.Primary,
             Size = new Size(Theme.D(220), Theme.D(46)),
         };
@@ -423,16 +423,16 @@ internal sealed class AccountDetailPanel : RoundedPanel
         if (Mode == DetailMode.New)
         {
             _primary.Text = "Créer le compte";
-            _primary.Glyph = "\uE710";
+            _primary.Glyph = Glyphs.Add;
             _secondary.Text = "Annuler";
             _secondary.Glyph = "";
         }
         else
         {
             _primary.Text = "Enregistrer";
-            _primary.Glyph = "\uE74E";
+            _primary.Glyph = Glyphs.Save;
             _secondary.Text = "Supprimer";
-            _secondary.Glyph = "\uE74D";
+            _secondary.Glyph = Glyphs.Delete;
         }
         UpdateButtons();
         // The layout is forced here because the paint rectangles it computes are used for partial
@@ -546,8 +546,8 @@ internal sealed class AccountDetailPanel : RoundedPanel
         if (Mode == DetailMode.Edit && _original != null)
         {
             int half = _datesRect.Width / 2;
-            PaintDate(g, "\uE787", "Date de création", _original.CreatedAt, new Rectangle(_datesRect.X, _datesRect.Y, half, _datesRect.Height));
-            PaintDate(g, "\uE895", "Dernière modification", _original.UpdatedAt, new Rectangle(_datesRect.X + half, _datesRect.Y, _datesRect.Width - half, _datesRect.Height));
+            PaintDate(g, Glyphs.Calendar, "Date de création", _original.CreatedAt, new Rectangle(_datesRect.X, _datesRect.Y, half, _datesRect.Height));
+            PaintDate(g, Glyphs.Sync, "Dernière modification", _original.UpdatedAt, new Rectangle(_datesRect.X + half, _datesRect.Y, _datesRect.Width - half, _datesRect.Height));
         }
         else if (Mode == DetailMode.New)
         {
@@ -558,7 +558,7 @@ internal sealed class AccountDetailPanel : RoundedPanel
         // Message d'état.
         if (_status != null)
         {
-            Theme.DrawGlyph(g, "\uE946", new Rectangle(_statusRect.X, _statusRect.Y, Theme.D(20), _statusRect.Height),
+            Theme.DrawGlyph(g, Glyphs.Info, new Rectangle(_statusRect.X, _statusRect.Y, Theme.D(20), _statusRect.Height),
                 _statusIsError ? Theme.Accent : Theme.Success, 10f);
             Theme.DrawTextLeft(g, _status, Theme.Ui(9.5f),
                 new Rectangle(_statusRect.X + Theme.D(26), _statusRect.Y, _statusRect.Width - Theme.D(26), _statusRect.Height),
@@ -585,7 +585,7 @@ internal sealed class AccountDetailPanel : RoundedPanel
             g.FillEllipse(fill, r);
         using (var ring = new Pen(Color.FromArgb(90, Theme.Accent), Theme.Df(1.5f)))
             g.DrawEllipse(ring, r);
-        Theme.DrawGlyph(g, "\uE72E", r, Theme.Accent, 28);
+        Theme.DrawGlyph(g, Glyphs.Lock, r, Theme.Accent, 28);
 
         TextRenderer.DrawText(g, "Aucun compte sélectionné", Theme.Semibold(13f),
             new Rectangle(0, r.Bottom + Theme.D(20), Width, Theme.D(30)), Theme.Text,
