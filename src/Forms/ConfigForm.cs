@@ -29,7 +29,7 @@ public partial class ConfigForm : Form
         _lblEmail.Text = string.IsNullOrWhiteSpace(email) ? "Aucun compte associé sur ce poste." : $"Email : {email}";
         _lblLicense.Text = _license.IsLicensed
             ? $"Licence : active à vie (clé {_license.LicenseKey})"
-            : $"Licence : version gratuite ({_vault.CountEntries()}/{10} mots de passe utilisés)";
+            : $"Licence : version gratuite ({_vault.CountEntries()}/{VaultService.FreeEntryLimit} mots de passe utilisés)";
         _lblFichierActuel.Text = $"Fichier actuel : {AppPaths.VaultDbPath}";
 
         _linkSite.LinkClicked += (_, _) => OpenUrl(SiteUrl);

@@ -16,11 +16,11 @@ public class LicenseForm : Form
     {
         _license = license;
         InitializeComponent();
-        Icon = Cysazo.Services.AppIcon.Default;
+        Icon = AppIcon.Default;
 
         _lblStatusInfo.Text = license.IsLicensed
             ? $"Licence active ✅ ({license.LicenseKey})"
-            : $"Version gratuite — {10} mots de passe maximum.\nLicence à vie : 29 € (Brightline Studio, micro-entreprise,\nSIRET 123 456 789 00012 — TVA non applicable, art. 293 B du CGI).";
+            : $"Version gratuite — {VaultService.FreeEntryLimit} mots de passe maximum.\nLicence à vie : 29 € (Brightline Studio, micro-entreprise,\nSIRET 123 456 789 00012 — TVA non applicable, art. 293 B du CGI).";
 
         // Once licensed, the key box and activation button stay disabled, leaving only the
         // purchase button usable.

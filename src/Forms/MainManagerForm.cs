@@ -352,7 +352,7 @@ public class MainManagerForm : Form
         var licensed = _license.IsLicensed;
         // 10 is the free-version entry limit, the same value checked in StartNewEntry and in the
         // limit messages.
-        _quota.UpdateState(_allEntries.Count, 10, licensed);
+        _quota.UpdateState(_allEntries.Count, VaultService.FreeEntryLimit, licensed);
         _quotaHost.Height = _quota.DesiredHeight + _quotaHost.Padding.Vertical;
 
         var secureItem = _menu.Get(MenuSecure);
@@ -425,10 +425,10 @@ public class MainManagerForm : Form
         if (!ConfirmLeaveDetail()) return;
         // The count is read from the vault, not from _allEntries, which can be empty after a read
         // failure. AddEntry checks the limit again when saving.
-        if (!_license.IsLicensed && _vault.CountEntries() >= 10)
+        if (!_license.IsLicensed && _vault.CountEntries() >= VaultService.FreeEntryLimit)
         {
             MessageBox.Show(this,
-                $"La version gratuite est limitée à {10} comptes.\n" +
+                $"La version gratuite est limitée à {VaultService.FreeEntryLimit} comptes.\n" +
                 "Passez à la licence à vie (29 €) pour un stockage illimité et le Dossier sécurisé !",
                 "Limite atteinte", MessageBoxButtons.OK, MessageBoxIcon.Information);
             OpenLicenseForm();
@@ -456,7 +456,7 @@ public class MainManagerForm : Form
             {
                 if (!_vault.AddEntry(entry, _license.IsLicensed))
                 {
-                    _detail.SetStatus($"Limite de la version gratuite atteinte ({10} comptes).", error: true);
+                    _detail.SetStatus($"Limite de la version gratuite atteinte ({VaultService.FreeEntryLimit} comptes).", error: true);
                     return;
                 }
                 ReloadEntries();
@@ -547,7 +547,7 @@ public class MainManagerForm : Form
         // seconds as the clear delay shown to the user.
         var copied = ClipboardHelper.CopyTemporarily(entry.Password);
         _listHeader.ShowToast(copied
-            ? $"Mot de passe de « {entry.Target} » copié ({25} s)"
+            ? $"Mot de passe de « {entry.Target} » copié (25 s)"
             : "Presse-papier indisponible, réessaie", error: !copied);
     }
 
@@ -635,7 +635,7 @@ public class MainManagerForm : Form
         using var dialog = new SaveFileDialog
         {
             Title = "Sauvegarde complète Cysazo (coffre + dossier sécurisé)",
-            Filter = "Sauvegarde complète Cysazo (*.zip)|*.zip",
+            Filter = BackupService.FileFilter,
             FileName = $"Cysazo_sauvegarde_complete_{DateTime.Now:yyyyMMdd_HHmm}.zip"
         };
         if (dialog.ShowDialog(this) != DialogResult.OK) return;
@@ -665,7 +665,7 @@ public class MainManagerForm : Form
         using var dialog = new OpenFileDialog
         {
             Title = "Choisir une sauvegarde complète Cysazo à restaurer",
-            Filter = "Sauvegarde complète Cysazo (*.zip)|*.zip"
+            Filter = BackupService.FileFilter
         };
         if (dialog.ShowDialog(this) != DialogResult.OK) return;
         var confirm = MessageBox.Show(this,

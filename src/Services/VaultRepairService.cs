@@ -5,13 +5,13 @@ using System.Text;
 namespace Cysazo.Services
 {
     /// <summary>
-    /// Tente une réparation conservatrice d'un coffre .f3v dont la structure interne SQLite n'est plus
+    /// Tente une réparation conservatrice d'un coffre .db dont la structure interne SQLite n'est plus
     /// fiable, en récupérant toutes les lignes encore lisibles via le curseur rowid.
     ///
     /// Ce que N'EST PAS cette fonction : une restauration d'une sauvegarde. Ce service travaille uniquement
     /// à partir du fichier corrompu lui-même.
     ///
-    /// Principe de sécurité : le fichier .f3v d'origine N'EST JAMAIS modifié, écrasé ou supprimé. La copie
+    /// Principe de sécurité : le fichier .db d'origine N'EST JAMAIS modifié, écrasé ou supprimé. La copie
     /// réparée est écrite dans un nouveau fichier .repare-... à côté de l'original, dont l'intégrité
     /// structurelle PUIS l'ouverture (mot de passe principal, lecture des comptes) sont vérifiées avant de
     /// l'annoncer comme utilisable. En cas de doute, la copie réparée est supprimée et la réparation est
@@ -145,7 +145,7 @@ namespace Cysazo.Services
                         // The repaired file is always stamped with schema version 2. This
                         // overrides any schema_version copied from the damaged file, because the
                         // rebuilt tables follow the clean schema.
-                        stamp.Parameters.AddWithValue("$v", 2.ToString());
+                        stamp.Parameters.AddWithValue("$v", VaultService.CurrentSchemaVersion.ToString());
                         stamp.ExecuteNonQuery();
                     }
                     tx.Commit();

@@ -128,7 +128,7 @@ internal sealed class AccountDetailPanel : RoundedPanel
         var copyPass = _passCard.AddButton<IconButton>(new IconButton(Glyphs.Copy, "Copier le mot de passe", 38) { Framed = true });
         // The delay in this message is a literal and is not read from ClipboardHelper; change both
         // together.
-        copyPass.Click += (_, _) => Copy(_passCard.Input.Text, $"Mot de passe copié (effacé du presse-papier dans {25} s)");
+        copyPass.Click += (_, _) => Copy(_passCard.Input.Text, "Mot de passe copié (effacé du presse-papier dans 25 s)");
         var genPass = _passCard.AddButton<IconButton>(new IconButton(Glyphs.Refresh, "Générer un mot de passe robuste", 38) { Framed = true });
         genPass.Click += (_, _) => GeneratePassword();
         _passCard.Input.TextChanged += (_, _) =>
