@@ -41,7 +41,7 @@ internal static class Program
         var logPath = ErrorLog.Write(ex);
         var detail = ex.ToString();
         // Clipboard failures are ignored so the error can still be shown.
-        try { System.Windows.Forms.Clipboard.SetText(detail); } catch { }
+        try { Clipboard.SetText(detail); } catch { }
         MessageBox.Show("Erreur inattendue (détail copié dans le presse-papier" +
                         (logPath == null ? "" : " et enregistré dans :\n" + logPath) + ") :\n\n" + detail,
             "Cysazo — Erreur (Debug)", MessageBoxButtons.OK, MessageBoxIcon.Error);

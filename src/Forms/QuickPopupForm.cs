@@ -34,12 +34,8 @@ public partial class QuickPopupForm : Form
             // matching the column order added above and in Fill.
             var colIndex = hit.Item.SubItems.IndexOf(hit.SubItem!);
 
-            var valueColIndex = colIndex == 2 ? 2 :
-                colIndex == 3 ? 3 :
-                -1;
-
             // Clicks on the target or link columns copy nothing and leave the popup open.
-            var textToCopy = valueColIndex switch
+            var textToCopy = colIndex switch
             {
                 2 => entry.Username,
                 3 => entry.Password,

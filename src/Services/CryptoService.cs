@@ -141,8 +141,8 @@ public class CryptoService
         // The tag is 16 bytes, reusing the salt size constant. Output for a 100-byte file: 12 + 16
         // + 100 = 128 bytes.
         var tag = new byte[SaltSizeBytes];
-        using var g = new AesGcm(key, tagSizeInBytes: 16);
-        g.Encrypt(nonce, plainBytes, cipher, tag);
+        using var gcm = new AesGcm(key, tagSizeInBytes: 16);
+        gcm.Encrypt(nonce, plainBytes, cipher, tag);
         var output = new byte[nonce.Length + tag.Length + cipher.Length];
         Buffer.BlockCopy(nonce, 0, output, 0, nonce.Length);
         Buffer.BlockCopy(tag, 0, output, nonce.Length, tag.Length);
@@ -162,10 +162,10 @@ public class CryptoService
         Buffer.BlockCopy(combined, nonceSize, tag, 0, SaltSizeBytes);
         Buffer.BlockCopy(combined, nonceSize + SaltSizeBytes, cipher, 0, cipher.Length);
         var plain = new byte[cipher.Length];
-        using var g = new AesGcm(key, tagSizeInBytes: 16);
+        using var gcm = new AesGcm(key, tagSizeInBytes: 16);
         // This throws CryptographicException on a tag mismatch, which covers a wrong key as well
         // as tampering.
-        g.Decrypt(nonce, cipher, tag, plain);
+        gcm.Decrypt(nonce, cipher, tag, plain);
         return plain;
     }
 

@@ -45,9 +45,9 @@ public class SecureFolderService
         }
     }
 
-    private Microsoft.Data.Sqlite.SqliteConnection OpenConnection()
+    private SqliteConnection OpenConnection()
     {
-        var conn = new Microsoft.Data.Sqlite.SqliteConnection(_connectionString);
+        var conn = new SqliteConnection(_connectionString);
         conn.Open();
         return conn;
     }
